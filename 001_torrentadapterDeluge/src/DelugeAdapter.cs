@@ -466,23 +466,23 @@ namespace torrent_adapter_Deluge
 
             if (state.Equals("Paused"))
             {
-                status = TorrentStatus.PAUSED;
+                status = TorrentStatus.Paused;
             }
             else if (state.Equals("Seeding"))
             {
-                status = TorrentStatus.SEEDING;
+                status = TorrentStatus.Seeding;
             }
             else if (state.Equals("Downloading") || state.Equals("Active"))
             {
-                status = TorrentStatus.DOWNLOADING;
+                status = TorrentStatus.Downloading;
             }
             else if (state.Equals("Checking"))
             {
-                status = TorrentStatus.CHECKING;
+                status = TorrentStatus.Checking;
             }
             else if (state.Equals("Queued"))
             {
-                status = TorrentStatus.QUEUED;
+                status = TorrentStatus.Queued;
             }
 
             logger.Info("Converted Deluge state " +  state + " to " + status);
@@ -554,7 +554,7 @@ namespace torrent_adapter_Deluge
                 // whatever Deluge holds.
                 toReturn.Add(new TorrentFile(((int)info[RPC_INDEX]) + "",
                     (String)info[RPC_PATH], (String)info[RPC_PATH], torrent.LocationDir + (String)info[RPC_PATH],
-                    (long)info[RPC_SIZE], (long)((double)progress[index] * (long)info[RPC_SIZE]), Priority.NORMAL));
+                    (long)info[RPC_SIZE], (long)((double)progress[index] * (long)info[RPC_SIZE]), Priority.Normal));
                ++index;
             }
 

@@ -29,7 +29,7 @@ namespace search_adapter_ThePirateBay
 			// Integer division truncates toward zero, so (0 - 1) / 30 is 0 and the first result
 			// page is requested.
 			start = (page - 1) / 30;
-			string queryurl = string.Format(QUERYURL, actualQuery, start.ToString(), (order == SortOrder.BySeed ? SORT_SEEDS : SORT_COMPOSITE));
+			string queryurl = string.Format(QUERYURL, actualQuery, start.ToString(), (order == SortOrder.BySeeders ? SORT_SEEDS : SORT_COMPOSITE));
 			// This is a process-wide setting: it stops HttpWebRequest sending an Expect:
 			// 100-continue header, for this and every other request in the process.
 			ServicePointManager.Expect100Continue = false;

@@ -553,20 +553,20 @@ namespace torrent_adapter_uTorrent
         TorrentStatus status;
         if ((uStatus & 1) == 1) {
           if ((uStatus & 32) == 32) {
-            status = TorrentStatus.STATUS_STOPPED;
+            status = TorrentStatus.Stopped;
           } else if (finished) {
-            status = TorrentStatus.STATUS_SEEDING;
+            status = TorrentStatus.Seeding;
           } else {
-            status = TorrentStatus.STATUS_DOWNLOADING;
+            status = TorrentStatus.Downloading;
           }
         } else if ((uStatus & 2) == 2) {
-          status = TorrentStatus.STATUS_CHECKING;
+          status = TorrentStatus.Checking;
         } else if ((uStatus & 16) == 16) {
-          status = TorrentStatus.STATUS_ERROR;
+          status = TorrentStatus.Error;
         } else if ((uStatus & 128) == 128) {
-          status = TorrentStatus.STATUS_QUEUED;
+          status = TorrentStatus.Queued;
         } else {
-          status = TorrentStatus.STATUS_PAUSED;
+          status = TorrentStatus.Paused;
         }
 
           logger.Info("Converted uTorrent status from " + uStatus + " to " + status);
@@ -582,16 +582,16 @@ namespace torrent_adapter_uTorrent
             switch (code)
             {
                 case 0:
-                    converted = Priority.PRIORITY_OFF;
+                    converted = Priority.Off;
                     break;
                 case 1:
-                    converted = Priority.PRIORITY_NORMAL;
+                    converted = Priority.Normal;
                     break;
                 case 3: 
-                    converted = Priority.PRIORITY_HIGH;
+                    converted = Priority.High;
                     break;
                 default:
-                    converted = Priority.PRIORITY_ON;
+                    converted = Priority.Low;
                     break;
             }
 
@@ -607,13 +607,13 @@ namespace torrent_adapter_uTorrent
             int converted;
             switch (newPriority)
             {
-                case Priority.PRIORITY_OFF:
+                case Priority.Off:
                     converted = 0;
                     break;
-                case Priority.PRIORITY_NORMAL:
+                case Priority.Normal:
                     converted = 1;
                     break;
-                case Priority.PRIORITY_HIGH:
+                case Priority.High:
                     converted = 3;
                     break;
                 default:

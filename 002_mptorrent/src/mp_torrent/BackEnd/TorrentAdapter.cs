@@ -16,7 +16,9 @@ namespace mp_torrent.BackEnd
 		Downloading	= 4, 
 		Seeding		= 8,
         Paused      = 16,
-		Queued		= 32
+		Queued		= 32,
+		Stopped		= 64,
+		Error		= 128
 	}
 
     /// <summary>
