@@ -7,7 +7,6 @@ namespace MediaPortal.GUI.Library
 {
     public class GUIControl
     {
-        public int GetID { get; set; }
     }
 
     public class GUIButtonControl : GUIControl
@@ -79,12 +78,5 @@ namespace MediaPortal.GUI.Library
         {
             ACTION_SELECT_ITEM
         }
-
-        public Action(ActionType type)
-        {
-            Type = type;
-        }
-
-        public ActionType Type { get; private set; }
     }
 }
