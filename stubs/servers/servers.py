@@ -163,14 +163,12 @@ class Client:
 
 class Deluge(Handler):
     def status(self, t, keys):
-        progress = [0.0] * len(t.files)
         fields = {
             "name": t.name, "state": t.state, "save_path": t.save_path, "label": t.label,
             "download_payload_rate": 0, "upload_payload_rate": 0, "num_seeds": 0, "num_peers": 0,
             "total_peers": 0, "eta": 0, "total_done": 0, "total_uploaded": 0, "total_size": t.size,
-            "progress": 0.0, "file_progress": progress, "file_priorities": t.priorities,
-            "files": [{"index": i, "path": p, "size": s, "offset": sum(x for _, x in t.files[:i])}
-                      for i, (p, s) in enumerate(t.files)]}
+            "progress": 0.0, "file_progress": [0.0] * len(t.files), "file_priorities": t.priorities,
+            "files": [{"index": i, "path": p, "size": s} for i, (p, s) in enumerate(t.files)]}
         return {k: fields[k] for k in keys if k in fields}
 
     def set_state(self, ids, state):
@@ -196,8 +194,7 @@ class Deluge(Handler):
             return True
         if method == "core.remove_torrent":
             with c.lock:
-                c.get(params[0])
-                del c.torrents[params[0].lower()]
+                del c.torrents[c.get(params[0]).hash]
             return True
         if method == "core.pause_torrent":
             return self.set_state(params[0], "Paused")
@@ -266,7 +263,7 @@ class Deluge(Handler):
 
 # ---- uTorrent WebUI ----
 
-STARTED, CHECKING, ERROR, PAUSED, QUEUED = 1, 2, 16, 32, 128
+STARTED, PAUSED, QUEUED = 1, 32, 128
 
 
 class UTorrent(Handler):
@@ -277,6 +274,7 @@ class UTorrent(Handler):
     def act(self, action, hashes, pairs, raw):
         c = self.client
         torrents = [c.get(h) for h in hashes]
+        properties = list(zip([v for k, v in pairs if k == "s"], [v for k, v in pairs if k == "v"]))
         if action in ("start", "forcestart", "stop", "pause", "unpause"):
             for t in torrents:
                 if action == "start":
@@ -300,14 +298,12 @@ class UTorrent(Handler):
             body = self.body()
             c.add(from_metainfo(multipart_file(self.headers["Content-Type"], body))).status = STARTED | QUEUED
         elif action == "setprops":
-            names, values = [v for k, v in pairs if k == "s"], [v for k, v in pairs if k == "v"]
             for t in torrents:
-                for name, value in zip(names, values):
+                for name, value in properties:
                     if name == "label":
                         t.label = value
         elif action == "setsetting":
-            names, values = [v for k, v in pairs if k == "s"], [v for k, v in pairs if k == "v"]
-            self.server.config.update(zip(names, values))
+            self.server.config.update(properties)
         elif action == "setprio":
             p = int(dict(pairs)["p"])
             for t in torrents:
@@ -394,14 +390,14 @@ class Site(Handler):
         return "%d&nbsp;B" % n
 
     def row(self, host, number, entry):
-        title = html.escape(entry["title"])
-        info_hash = hashlib.sha1(bencode(self.info(entry))).hexdigest().upper()
+        title, slug = html.escape(entry["title"]), self.slug(entry)
+        info_hash = hashlib.sha1(bencode(self.server.infos[number])).hexdigest().upper()
         return ('<tr>\n<td>\n<div class="detName"><a href="/torrent/%d/%s" class="detLink" title="Details for %s">%s</a></div>\n'
                 '<a href="http://%s/torrent/%d/%s.torrent" title="Download this torrent">DL</a>'
                 '<a href="magnet:?xt=urn:btih:%s&dn=%s" title="Download this torrent using magnet">MG</a>\n'
                 '<font class="detDesc">Uploaded %s, Size %s, ULed by %s</font>\n</td>\n'
                 '<td align="right">%d</td>\n<td align="right">%d</td>\n</tr>\n') % (
-            number, self.slug(entry), title, title, host, number, self.slug(entry), info_hash,
+            number, slug, title, title, host, number, slug, info_hash,
             urllib.parse.quote_plus(entry["title"]), self.uploaded(entry["age_minutes"]),
             self.size(sum(s for _, s in entry["files"])), html.escape(entry["uploader"]),
             entry["seeds"], entry["leechers"])
@@ -420,7 +416,7 @@ class Site(Handler):
             return self.answer(200, page, "text/html; charset=utf-8")
         if len(parts) == 3 and parts[0] == "torrent" and parts[2].endswith(".torrent") \
                 and parts[1].isdigit() and int(parts[1]) < len(catalogue):
-            metainfo = {"announce": "http://tracker.invalid/announce", "info": self.info(catalogue[int(parts[1])])}
+            metainfo = {"announce": "http://tracker.invalid/announce", "info": self.server.infos[int(parts[1])]}
             return self.answer(200, bencode(metainfo), "application/x-bittorrent")
         self.answer(404, "Not found")
 
@@ -454,7 +450,8 @@ def main():
               password=args.utorrent_password, sessions=set(), config={})
     if args.site:
         with open(args.catalogue) as f:
-            serve(Site, args.site, catalogue=json.load(f))
+            catalogue = json.load(f)
+        serve(Site, args.site, catalogue=catalogue, infos=[Site.info(entry) for entry in catalogue])
     try:
         threading.Event().wait()
     except KeyboardInterrupt:
