@@ -1,12 +1,20 @@
 // Stand-in for the MediaPortal host (see README.md): the dialogs that the plug-in fetches from the
-// window manager, holding what the plug-in sets and the answer.
+// window manager, holding what the plug-in sets; DoModal shows them as text and reads the answer
+// that the user types on standard input, where ! cancels.
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using MediaPortal.GUI.Library;
 
 namespace MediaPortal.Dialogs
 {
     public class GUIDialogMenu : GUIWindow
     {
+        public GUIDialogMenu()
+        {
+            GetID = (int)Window.WINDOW_DIALOG_MENU;
+        }
+
         public string Heading { get; private set; }
         public List<GUIListItem> Items { get; } = new List<GUIListItem>();
         public int SelectedLabel { get; set; } = -1;
@@ -40,11 +48,30 @@ namespace MediaPortal.Dialogs
 
         public void DoModal(int parentId)
         {
+            Host.Screen.WriteLine(Heading);
+            for (int i = 0; i < Items.Count; i++)
+                Host.Screen.WriteLine("  {0}. {1}", i + 1, Items[i].Label);
+            SelectedLabel = -1;
+            string answer;
+            int number;
+            while ((answer = Host.Ask("Number (! cancels): ")) != "!")
+            {
+                if (int.TryParse(answer, out number) && number >= 1 && number <= Items.Count)
+                {
+                    SelectedLabel = number - 1;
+                    return;
+                }
+            }
         }
     }
 
     public class GUIDialogYesNo : GUIWindow
     {
+        public GUIDialogYesNo()
+        {
+            GetID = (int)Window.WINDOW_DIALOG_YES_NO;
+        }
+
         public string Heading { get; private set; }
         public Dictionary<int, string> Lines { get; } = new Dictionary<int, string>();
         public bool DefaultToYes { get; private set; }
@@ -75,11 +102,24 @@ namespace MediaPortal.Dialogs
 
         public void DoModal(int parentId)
         {
+            Host.Screen.WriteLine(Heading);
+            foreach (var line in Lines.OrderBy(line => line.Key))
+                Host.Screen.WriteLine("  " + line.Value);
+            string answer;
+            do
+                answer = Host.Ask("y or n (! cancels): ");
+            while (answer != "y" && answer != "n" && answer != "!");
+            IsConfirmed = answer == "y";
         }
     }
 
     public class GUIDialogNotify : GUIWindow
     {
+        public GUIDialogNotify()
+        {
+            GetID = (int)Window.WINDOW_DIALOG_NOTIFY;
+        }
+
         public string Heading { get; private set; }
         public string Text { get; private set; }
 
@@ -101,6 +141,7 @@ namespace MediaPortal.Dialogs
 
         public void DoModal(int parentId)
         {
+            Host.Screen.WriteLine("{0} {1}", Heading, Text);
         }
     }
 
@@ -113,6 +154,11 @@ namespace MediaPortal.Dialogs
 
     public class VirtualKeyboard : GUIWindow
     {
+        public VirtualKeyboard()
+        {
+            GetID = (int)Window.WINDOW_VIRTUAL_KEYBOARD;
+        }
+
         public string Text { get; set; }
         public bool IsConfirmed { get; set; }
 
@@ -124,6 +170,10 @@ namespace MediaPortal.Dialogs
 
         public void DoModal(int parentId)
         {
+            string answer = Host.Ask(string.Format("Keyboard, now \"{0}\" (type the text, ! cancels): ", Text));
+            IsConfirmed = answer != "!";
+            if (IsConfirmed)
+                Text = answer;
         }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the MediaPortal host (see README.md): the controls, list rows and skin binding
-// attribute that the plug-in's windows use, holding their state plainly.
+// attribute that the plug-in's windows use, holding their state plainly, and the skin's id and text
+// of each control, which the host shows.
 using System;
 using System.Collections.Generic;
 
@@ -7,6 +8,12 @@ namespace MediaPortal.GUI.Library
 {
     public class GUIControl
     {
+        public int Id { get; set; }
+
+        /// <summary>
+        /// The skin's text: a button's caption, or a label's text with #properties in it.
+        /// </summary>
+        public string Label { get; set; }
     }
 
     public class GUIButtonControl : GUIControl

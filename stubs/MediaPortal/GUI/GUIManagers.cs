@@ -44,9 +44,12 @@ namespace MediaPortal.GUI.Library
             Show(id);
         }
 
+        /// <summary>
+        /// With no window left to go back to, no window is active: the host shows its plug-ins.
+        /// </summary>
         public static void ShowPreviousWindow()
         {
-            if (history.Count > 0) Show(history.Pop());
+            Show(history.Count > 0 ? history.Pop() : -1);
         }
 
         private static void Show(int id)
@@ -61,6 +64,6 @@ namespace MediaPortal.GUI.Library
 
     public static class GUIGraphicsContext
     {
-        public static string Skin { get; set; } = "skin";
+        public static string Skin { get; set; } = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "skin");
     }
 }
