@@ -3,7 +3,8 @@
 # starts the server stand-ins, and runs the host on the plug-in with the site stand-in as proxy.
 set -euo pipefail
 cd "$(dirname "$0")/.."
-dotnet build mp_torrent.slnx -nologo -v q -clp:ErrorsOnly\;NoSummary
+mkdir -p host
+dotnet build mp_torrent.slnx -nologo > host/build.log || { cat host/build.log; exit 1; }
 bin=bin/Debug/net48
 rm -rf host/plugins host/skin
 mkdir -p host/plugins/Adapters host/plugins/Search host/Config

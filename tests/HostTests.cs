@@ -119,6 +119,9 @@ namespace mp_torrent.Tests
             Assert.Contains("> 1. Big Buck Bunny 1080p (0.00%)", shown);
             Assert.DoesNotContain("Sintel", shown);
             Assert.DoesNotContain("No torrents.", shown);
+
+            client.RemoveTorrent(StandIns.Find(client, bunny), false);
+            Assert.EndsWith("> 1. No torrents." + Environment.NewLine, Type("", "click 4", "click 2"));
         }
 
         [Fact]

@@ -112,7 +112,7 @@ namespace MediaPortal
                 Screen.WriteLine("  {0}. {1}", i + 1, plugins[i].PluginName());
             string answer;
             int number;
-            while ((answer = Ask("Open plug-in number (! quits): ")) != "!")
+            while ((answer = Ask("Open plug-in number (! or quit ends): ")) != "!" && answer != "quit")
             {
                 if (int.TryParse(answer, out number) && number >= 1 && number <= plugins.Count)
                 {

@@ -54,10 +54,11 @@ namespace mp_torrent.GUI
 
             if (activeTorrents.Count == 0)
             {
-                // The placeholder is added once. Without this check every empty refresh would
-                // append another "No torrents." row.
+                // The placeholder is added once, in place of the rows of torrents that are gone.
+                // Without this check every empty refresh would append another "No torrents." row.
                 if (!(torrentList.Count > 0 && torrentList.ListItems.First().Label.Equals("No torrents.")))
                 {
+                    torrentList.Clear();
                     GUITorrentListItem freeText = new GUITorrentListItem("No torrents.");
                     freeText.Torrent = null;
 
