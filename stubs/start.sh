@@ -29,6 +29,9 @@ cp 003_searchadapterThePirateBay/$bin/search_adapter_ThePirateBay.dll host/plugi
 XML
 export http_proxy=http://127.0.0.1:8118
 python3 stubs/servers/servers.py --deluge 8112 --utorrent 8080 --site 8118 > host/servers.log 2>&1 &
-trap 'kill $!' EXIT
-until [ "$(grep -c 'stand-in on' host/servers.log)" -ge 3 ]; do sleep 0.2; done
+trap 'kill $! 2>/dev/null' EXIT
+until [ "$(grep -c 'stand-in on' host/servers.log)" -ge 3 ]; do
+  kill -0 $! 2>/dev/null || { cat host/servers.log; exit 1; }
+  sleep 0.2
+done
 MONO_IOMAP=all mono host/MediaPortal.exe

@@ -1,7 +1,6 @@
 // Stand-in for the MediaPortal host (see README.md): the dialogs that the plug-in fetches from the
 // window manager, holding what the plug-in sets; DoModal shows them as text and reads the answer
 // that the user types on standard input, where ! cancels.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using MediaPortal.GUI.Library;
