@@ -166,5 +166,31 @@ namespace mp_torrent.Tests
             Assert.Contains("Success! Torrent added to download queue.", Type("y\n", "select 1"));
             Assert.Equal(new[] { "Ubuntu 22.04 Desktop amd64" }, client.GetTorrentList().Select(t => t.Name));
         }
+
+        [Fact]
+        public void SortByAsksTheLastSearchAgainInTheChosenOrder()
+        {
+            Type("ubuntu\n2\n", "click 3");
+            string combined = Type("2\n2\n", "menu");
+            Assert.Contains("1. BySeeders" + Environment.NewLine + "  2. Combined", combined);
+            Assert.Contains("1. Ubuntu 20.04 Server amd64 - (33:2)  1.24 GB" + Environment.NewLine + "  2. Ubuntu 22.04 Desktop", combined);
+
+            Assert.Contains("1. Ubuntu 22.04 Desktop amd64 - (812:40)  3.40 GB" + Environment.NewLine + "  2. Ubuntu 20.04 Server", Type("2\n1\n", "menu"));
+        }
+
+        [Fact]
+        public void FilterShowsTheTitlesThatContainItAndStaysForLaterSearches()
+        {
+            Type("ubuntu\n1\n", "click 3");
+            string filtered = Type("3\nDESKTOP\n", "menu");
+            Assert.Contains("Results: 1", filtered);
+            Assert.DoesNotContain("Server", filtered);
+
+            string again = Type("1\nubuntu\n2\n", "menu");
+            Assert.Contains("Results: 1", again);
+            Assert.Contains("1. Ubuntu 22.04 Desktop", again);
+
+            Assert.Contains("Results: 2", Type("3\n\n", "menu"));
+        }
     }
 }

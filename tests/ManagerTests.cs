@@ -69,7 +69,7 @@ namespace mp_torrent.Tests
             var first = new FixedAdapter(Result("A", "a from first", 10), Result("B", "b", 20));
             var second = new FixedAdapter(Result("A", "a from second", 50), Result("C", "c", 5));
 
-            List<SearchResult> results = SearchAdapterManager.Instance.Search("q", new List<ISearchAdapter> { first, second });
+            List<SearchResult> results = SearchAdapterManager.Instance.Search("q", new List<ISearchAdapter> { first, second }, SortOrder.BySeeders);
 
             Assert.Equal(new[] { "b", "a from first", "c" }, results.Select(r => r.Title));
         }

@@ -47,6 +47,8 @@ namespace mp_torrent.GUI
         }
 
         private string _filter = "";
+        private string _engine;
+        private SortOrder _order = SortOrder.BySeeders;
 
         public Window_Search()
         {
@@ -74,8 +76,10 @@ namespace mp_torrent.GUI
             // also "All" can only be reached through the all-sites branch. If no site name
             // matches, Find returns null and that null is passed on as the adapter.
             var matches = (adapterName.Equals("All"))
-                ? searchAdapter.Search(SearchString, adapterList) // Search all adapters
-                : searchAdapter.Search(SearchString, adapterList.Find(adpt => adpt.GetSiteName().Equals(adapterName))); // Search specific adapter
+                ? searchAdapter.Search(SearchString, adapterList, _order) // Search all adapters
+                : searchAdapter.Search(SearchString, adapterList.Find(adpt => adpt.GetSiteName().Equals(adapterName)), _order); // Search specific adapter
+            // Only the titles that contain the filter text are shown; an empty filter shows all.
+            matches = matches.FindAll(tor => tor.Title.IndexOf(_filter, StringComparison.OrdinalIgnoreCase) >= 0);
 
             // Remove stale torrents that aren't in the new matches list
             foreach (var listTorrent in torrentList.ListItems.ToList())
@@ -179,9 +183,9 @@ namespace mp_torrent.GUI
             dlg.DoModal(GUIWindowManager.ActiveWindow);
             // A cancelled engine menu keeps the query but leaves the list unchanged.
             if (dlg.SelectedLabel == -1) return;
-            var adapt = dlg.SelectedLabelText;
+            _engine = dlg.SelectedLabelText;
 
-            UpdateTorrentList(adapt);
+            UpdateTorrentList(_engine);
         }
 
         protected override void OnShowContextMenu()
@@ -213,9 +217,12 @@ namespace mp_torrent.GUI
                     if (dlg.SelectedLabel == -1)
                         return;
 
-                    // The chosen sort name is handed to UpdateTorrentList as if it were a site
-                    // name, so it runs a search against the adapter found under that name.
-                    UpdateTorrentList(dlg.SelectedLabelText);
+                    // The last query is asked again of the last chosen engine in the chosen
+                    // order, and the rows are rebuilt so that they show that order.
+                    _order = (SortOrder)Enum.Parse(typeof(SortOrder), dlg.SelectedLabelText);
+                    if (_engine == null) return;
+                    torrentList.Clear();
+                    UpdateTorrentList(_engine);
 
                     break;
                 case "Filter results":
@@ -224,9 +231,11 @@ namespace mp_torrent.GUI
                     keyboard.Text = _filter;
                     keyboard.DoModal(GUIWindowManager.ActiveWindow);
                     if (!keyboard.IsConfirmed) return;
-                    // The filter text is stored here and shown again in the keyboard next time;
-                    // nothing else in this class reads it.
+                    // The filter stays for later searches and is shown again in the keyboard.
                     _filter = keyboard.Text;
+                    if (_engine == null) return;
+                    torrentList.Clear();
+                    UpdateTorrentList(_engine);
                     break;
             }
         }

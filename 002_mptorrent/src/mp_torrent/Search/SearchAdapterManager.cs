@@ -134,27 +134,27 @@ namespace mp_torrent.Search
 			return currentAdapter;
 		}
 
-		public List<SearchResult> Search(string query, ISearchAdapter searchAdapter)
+		public List<SearchResult> Search(string query, ISearchAdapter searchAdapter, SortOrder order)
 		{
-			var results = searchAdapter.Search(query, SortOrder.BySeeders, 100);
+			var results = searchAdapter.Search(query, order, 100);
 			return results;
 		}
 
-		public List<SearchResult> Search(string query, List<ISearchAdapter> searchAdapters)
+		public List<SearchResult> Search(string query, List<ISearchAdapter> searchAdapters, SortOrder order)
 		{
 			List<SearchResult> result = new List<SearchResult>();
 
 			foreach (var adapter in searchAdapters)
 			{
-				result.AddRange(adapter.Search(query, SortOrder.BySeeders, 100));
+				result.AddRange(adapter.Search(query, order, 100));
 			}
 
 			// Distinct keeps the first result per hash, so earlier adapters win: if two adapters
-			// return hash A with 10 and 50 seeds, the 10-seed entry stays. The list is then
-			// ordered by seeds, highest first.
-			List<SearchResult> resultList =
-				result.Distinct(new SearchResultComparer()).
-					OrderByDescending((item) => item.Seeds).ToList<SearchResult>();
+			// return hash A with 10 and 50 seeds, the 10-seed entry stays. BySeeders then orders
+			// the list by seeds, highest first; Combined keeps the adapters' order.
+			var distinct = result.Distinct(new SearchResultComparer());
+			List<SearchResult> resultList = (order == SortOrder.BySeeders ?
+				distinct.OrderByDescending((item) => item.Seeds) : distinct).ToList<SearchResult>();
 
 			return resultList;
 		}
