@@ -62,6 +62,11 @@ namespace torrent_adapter_Deluge
         private static String RPC_RESULT = "result";
 
         /// <summary>
+        /// JSON-RPC error, an object when the call failed.
+        /// </summary>
+        private static String RPC_ERROR = "error";
+
+        /// <summary>
         /// JSON-RPC torrents.
         /// </summary>
         private static String RPC_TORRENTS = "torrents";
@@ -312,7 +317,7 @@ namespace torrent_adapter_Deluge
             try
             {
                 // A login failure is only logged, so the adapter is still usable. Later requests
-                // go out without a valid session.
+                // try the login again until it succeeds.
                 Login();
             }
             catch (Exception ex)
@@ -327,7 +332,7 @@ namespace torrent_adapter_Deluge
         /// <returns>Login status, true for success, false for fail.</returns>
         public Boolean Login()
         {
-            if (sessionCookie == null)
+            if (!login)
             {
                 JObject jsonData = new JObject();
                 jsonData.Add(RPC_METHOD, RPC_METHOD_LOGIN);
@@ -338,9 +343,8 @@ namespace torrent_adapter_Deluge
                 // back.
                 jsonData.Add(RPC_ID, 1);
                 // A fresh container is set before the login request so that the session cookie
-                // from auth.login is stored and sent with every later request. Once it is set,
-                // later calls skip the login, so the first outcome is returned from then on, even
-                // a failed one.
+                // from auth.login is stored and sent with every later request. Once the login has
+                // succeeded, later calls skip it; after a failed one, the next call tries again.
                 sessionCookie = new CookieContainer();
                 JObject jsonResult = MakeRequest(jsonData);
 
@@ -373,6 +377,8 @@ namespace torrent_adapter_Deluge
         /// <returns></returns>
         private JObject BuildRequest(String sendMethod, JArray parameters)
         {
+            if (!login)
+                Login();
             JObject jsonData = new JObject();
 
             jsonData.Add(RPC_METHOD, sendMethod);
@@ -438,6 +444,9 @@ namespace torrent_adapter_Deluge
                             // JSON-ify it.
                             JObject json = JObject.Parse(result);
 
+                            // Deluge reports a failed call as an error object beside a null result.
+                            if (json[RPC_ERROR] is JObject)
+                                return null;
                             return json;
                         }
                     }
@@ -447,8 +456,7 @@ namespace torrent_adapter_Deluge
             {
                 Console.WriteLine(ex.Message);
                 // Every failure here returns null, whether it comes from the network, gzip or
-                // JSON. The public methods report success as a non-null response only, so an error
-                // result from Deluge still counts as success.
+                // JSON. The public methods report success as a non-null response only.
                 return null;
             }
         }
@@ -541,6 +549,7 @@ namespace torrent_adapter_Deluge
             // File progress is a list parallel to the files list, matched only by position. Both
             // must come from the same response so that entry n describes file n.
             var progress = response[RPC_RESULT][RPC_FILEPROGRESS].Children().ToList();
+            var priorities = response[RPC_RESULT][RPC_FILEPRIORITIES].Children().ToList();
 
             int index = 0;
             foreach(JToken file in files)
@@ -550,11 +559,11 @@ namespace torrent_adapter_Deluge
                 Console.WriteLine(info[RPC_SIZE]);
                 // The key is Deluge's file index as a string, and SetTorrentFilePriorities matches
                 // files by this key. Downloaded bytes are the progress fraction times the size, so
-                // 0.25 of a 4000-byte file gives 1000. Every file is reported with NORMAL priority
-                // whatever Deluge holds.
+                // 0.25 of a 4000-byte file gives 1000. The priority is Deluge's number read back as
+                // the enum value, the reverse of what SetTorrentFilePriorities sends.
                 toReturn.Add(new TorrentFile(((int)info[RPC_INDEX]) + "",
                     (String)info[RPC_PATH], (String)info[RPC_PATH], torrent.LocationDir + (String)info[RPC_PATH],
-                    (long)info[RPC_SIZE], (long)((double)progress[index] * (long)info[RPC_SIZE]), Priority.Normal));
+                    (long)info[RPC_SIZE], (long)((double)progress[index] * (long)info[RPC_SIZE]), (Priority)(int)priorities[index]));
                ++index;
             }
 
@@ -568,6 +577,8 @@ namespace torrent_adapter_Deluge
         /// <returns>Formatted array with values to be consumed by Deluge.</returns>
         private JArray UploadFile(String file)
         {
+            if (!login)
+                Login();
             // Create multipartform request & boundaries and upload the file.
             String requestURL = (settings.Ssl ? "https://" : "http://") + settings.Address + ":" + settings.Port + PATH_TO_UPLOAD;
             // The boundary is the tick count in hex after a run of dashes. This makes it unlikely
@@ -590,26 +601,29 @@ namespace torrent_adapter_Deluge
             // and the boundary line twice, once for the opening and once for the closing one. The
             // closing boundary carries two extra dashes, which gives the +2.
             httpWebRequest.ContentLength = new FileInfo(file).Length + formitembytes.Length + boundarybytes.Length * 2 + 2;
-            Stream requestStream = httpWebRequest.GetRequestStream();
-            requestStream.Write(boundarybytes, 0, boundarybytes.Length);
-            requestStream.Write(formitembytes, 0, formitembytes.Length);
-            // The file is read in 4096-byte chunks, so large torrent files are never held in
-            // memory whole.
-            FileStream fileStream = new FileStream(file, FileMode.Open, FileAccess.Read);
-            byte[] buffer = new byte[4096];
-            int bytesRead = 0;
-
-            // Stream file to the Web UI in pieces to save memory.
-            while ((bytesRead = fileStream.Read(buffer, 0, buffer.Length)) != 0)
+            using (Stream requestStream = httpWebRequest.GetRequestStream())
             {
-                requestStream.Write(buffer, 0, bytesRead);
-                requestStream.Flush();
+                requestStream.Write(boundarybytes, 0, boundarybytes.Length);
+                requestStream.Write(formitembytes, 0, formitembytes.Length);
+                // The file is read in 4096-byte chunks, so large torrent files are never held in
+                // memory whole.
+                using (FileStream fileStream = new FileStream(file, FileMode.Open, FileAccess.Read))
+                {
+                    byte[] buffer = new byte[4096];
+                    int bytesRead = 0;
+
+                    // Stream file to the Web UI in pieces to save memory.
+                    while ((bytesRead = fileStream.Read(buffer, 0, buffer.Length)) != 0)
+                    {
+                        requestStream.Write(buffer, 0, bytesRead);
+                        requestStream.Flush();
+                    }
+                }
+                // The closing delimiter adds "--" after the boundary. That is where the +2 in the
+                // content length comes from.
+                boundarybytes = Encoding.ASCII.GetBytes("\r\n--" + boundary + "--\r\n");
+                requestStream.Write(boundarybytes, 0, boundarybytes.Length);
             }
-            // The closing delimiter adds "--" after the boundary. That is where the +2 in the
-            // content length comes from.
-            boundarybytes = Encoding.ASCII.GetBytes("\r\n--" + boundary + "--\r\n");
-            requestStream.Write(boundarybytes, 0, boundarybytes.Length);
-            fileStream.Close();
 
             // Get the service response and read to string and JSON-ify it.
             WebResponse webResponse = httpWebRequest.GetResponse();
@@ -755,9 +769,9 @@ namespace torrent_adapter_Deluge
         /// <returns>Success.</returns>
         public Boolean AddTorrentByFile(String file)
         {
-            // If UploadFile returns null, BuildRequest sends empty params. The result is then true
-            // whenever the server answers at all.
-            JObject jsonResult = MakeRequest(BuildRequest(RPC_METHOD_ADD_FILE, UploadFile(file)));
+            // If UploadFile returns null, the upload gave no path, so nothing is added.
+            JArray upload = UploadFile(file);
+            JObject jsonResult = upload == null ? null : MakeRequest(BuildRequest(RPC_METHOD_ADD_FILE, upload));
 
             return !(jsonResult == null);
         }
@@ -922,8 +936,7 @@ namespace torrent_adapter_Deluge
             foreach (TorrentFile file in files)
             {
                 // The full priority list is sent in file order, one entry per file. A file not
-                // named in forFiles keeps the priority it was listed with, which
-                // ParseJsonFileListing always sets to NORMAL.
+                // named in forFiles keeps the priority that Deluge holds for it.
                 Priority merp = file.Priority;
                 foreach (TorrentFile file2 in forFiles)
                 {
