@@ -2,7 +2,10 @@ using mp_torrent.BackEnd;
 using mp_torrent.Search;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
 using Xunit;
 
 namespace mp_torrent.Tests
@@ -31,6 +34,35 @@ namespace mp_torrent.Tests
             Assert.Equal(new[] { "The Pirate Bay" }, manager.GetAdaptersList().Select(a => a.GetSiteName()));
             Assert.Equal("The Pirate Bay", manager.SetCurrentTorrentAdapter("The Pirate Bay").GetSiteName());
             Assert.Null(manager.SetCurrentTorrentAdapter("Nowhere"));
+        }
+
+        [Fact]
+        public void AdapterFoldersSkipInterfacesAndAbstractClasses()
+        {
+            // A plug-in assembly that holds only interfaces built on the adapter interfaces, in
+            // both folders.
+            string dir = Path.GetDirectoryName(typeof(SearchAdapterManager).Assembly.Location);
+            var name = new AssemblyName("AdapterInterfaces");
+            AssemblyBuilder assembly = AppDomain.CurrentDomain.DefineDynamicAssembly(name, AssemblyBuilderAccess.Save, Path.GetTempPath());
+            ModuleBuilder module = assembly.DefineDynamicModule(name.Name, name.Name + ".dll");
+            foreach (Type adapter in new[] { typeof(ISearchAdapter), typeof(ITorrentAdapter) })
+                module.DefineType("IMore" + adapter.Name, TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract, null, new[] { adapter }).CreateType();
+            assembly.Save(name.Name + ".dll");
+            string[] copies = { Path.Combine(dir, "Search", "AdapterInterfaces.dll"), Path.Combine(dir, "Adapters", "AdapterInterfaces.dll") };
+            foreach (string copy in copies)
+                File.Copy(Path.Combine(Path.GetTempPath(), "AdapterInterfaces.dll"), copy, true);
+            try
+            {
+                var search = (SearchAdapterManager)Activator.CreateInstance(typeof(SearchAdapterManager), true);
+                var clients = (TorrentAdaptersManager)Activator.CreateInstance(typeof(TorrentAdaptersManager), true);
+                Assert.Equal(new[] { "The Pirate Bay" }, search.GetAdaptersList().Select(a => a.GetSiteName()));
+                Assert.Equal(new[] { "Deluge", "uTorrent" }, clients.GetAdaptersList().Select(a => a.GetName()).OrderBy(n => n));
+            }
+            finally
+            {
+                foreach (string copy in copies)
+                    File.Delete(copy);
+            }
         }
 
         private class FixedAdapter : ISearchAdapter

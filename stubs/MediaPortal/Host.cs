@@ -200,7 +200,9 @@ namespace MediaPortal
                     Screen.WriteLine(Regex.Replace(control.Label, @"#[\w.]+", match => GUIPropertyManager.GetProperty(match.Value)));
                 else
                 {
-                    GUIListItem[] items = list.ListItems.ToArray();
+                    GUIListItem[] items;
+                    // A plug-in that refreshes the list from another thread holds the same lock.
+                    lock (list) items = list.ListItems.ToArray();
                     for (int i = 0; i < items.Length; i++)
                         Screen.WriteLine("{0} {1}. {2}", i == list.SelectedListItemIndex ? ">" : " ", i + 1,
                             string.Join("  ", new[] { items[i].Label, items[i].Label2, items[i].Label3 }.Where(label => !string.IsNullOrEmpty(label))));

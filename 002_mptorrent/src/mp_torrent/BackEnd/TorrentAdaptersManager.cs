@@ -150,13 +150,14 @@ namespace mp_torrent.BackEnd
                 var types2 =
                     from assembly in assemblyList
                     from assemblyType in assembly.GetTypes()
-                    where type2.IsAssignableFrom(assemblyType)
+                    where type2.IsAssignableFrom(assemblyType) && !assemblyType.IsAbstract
                     select assemblyType;
 
                 adapterList = new List<ITorrentAdapter>();
                 foreach (var t in types2)
                 {
-                    // Creates one instance per matching type, using its parameterless constructor.
+                    // Creates one instance per matching class, using its parameterless constructor;
+                    // abstract classes and interfaces were left out above.
                     adapterList.Add((ITorrentAdapter)Activator.CreateInstance(t));
                 }
             }

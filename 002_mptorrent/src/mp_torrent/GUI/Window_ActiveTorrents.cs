@@ -37,9 +37,14 @@ namespace mp_torrent.GUI
             this.adapter = TorrentAdaptersManager.Instance.GetCurrentTorrentAdapter();
         }
 
+        /// <summary>
+        /// Raised by the manager's timer on a pool thread: the lock on the list keeps ticks, the
+        /// page's own fill and the host's drawing of the list from running into each other.
+        /// </summary>
         void Window_ActiveTorrentList_TorrentsUpdated()
         {
-            UpdateTorrentList(true);
+            lock (torrentList)
+                UpdateTorrentList(true);
         }
 
         private void UpdateTorrentList(bool timed)
@@ -132,7 +137,8 @@ namespace mp_torrent.GUI
             base.OnPageLoad();
 
             // update torrent list
-            UpdateTorrentList(false);
+            lock (torrentList)
+                UpdateTorrentList(false);
 
             // Subscribed after the first fill so the initial population is not run twice.
             TorrentAdaptersManager.Instance.TorrentsUpdated += Window_ActiveTorrentList_TorrentsUpdated;
@@ -150,8 +156,8 @@ namespace mp_torrent.GUI
             guiDialogMenu.Reset();
             guiDialogMenu.SetHeading("Torrent details menu");
             
-            // Any status other than Downloading offers "Start", including Seeding and Paused.
-            if (tor.StatusCode == TorrentStatus.Downloading)
+            // Downloading and Seeding offer "Stop"; any other status, Paused among them, "Start".
+            if (tor.StatusCode == TorrentStatus.Downloading || tor.StatusCode == TorrentStatus.Seeding)
             {
                 guiDialogMenu.Add("Stop");
             }

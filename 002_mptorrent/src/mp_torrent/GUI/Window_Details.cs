@@ -49,9 +49,13 @@ namespace mp_torrent.GUI
 			return Load(GUIGraphicsContext.Skin + @"\mp-torrents_details.xml");
 		}
 
+		/// <summary>
+		/// Raised by the manager's timer on a pool thread; the lock works as in the active list.
+		/// </summary>
 		private void Window_Details_Updated()
 		{
-			this.UpdateDetails();
+			lock (fileList)
+				this.UpdateDetails();
 		}
 
 		protected override void OnPageDestroy(int new_windowId)
@@ -65,9 +69,12 @@ namespace mp_torrent.GUI
 			base.OnPageLoad();
 
 			// Clearing first keeps rows from a previously shown torrent from staying in the list.
-			this.fileList.Clear();
+			lock (fileList)
+			{
+				this.fileList.Clear();
 
-			UpdateDetails();
+				UpdateDetails();
+			}
 
 			// Subscribed after the first fill and removed again in OnPageDestroy, so updates only
 			// run while the page is shown.

@@ -101,8 +101,9 @@ namespace mp_torrent.Search
 				}
 
 				var type = typeof(ISearchAdapter);
-				// Each matching type is created through its parameterless constructor.
-				var types = assemblies.SelectMany(assembly => assembly.GetTypes()).Where(assemblyType => type.IsAssignableFrom(assemblyType));
+				// Each matching class that can be created is, through its parameterless constructor;
+				// abstract classes and interfaces are skipped.
+				var types = assemblies.SelectMany(assembly => assembly.GetTypes()).Where(assemblyType => type.IsAssignableFrom(assemblyType) && !assemblyType.IsAbstract);
 
 				// Built once and cached; DLLs added later are not seen.
 				adapterList = new List<ISearchAdapter>();										

@@ -28,9 +28,9 @@ namespace mp_torrent.Search.Rss
 		/// </summary>
 		public List<Item> Parse()
 		{
-			var webClient = new WebClient();
-
-			byte[] response = webClient.DownloadData(urlString);
+			byte[] response;
+			using (var webClient = new WebClient())
+				response = webClient.DownloadData(urlString);
 			// Always decoded as UTF-8; since the reader gets a string, an encoding declared in the
 			// feed does not change that.
 			string encodedRespStr = System.Text.Encoding.UTF8.GetString(response);
