@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
 
@@ -23,7 +24,8 @@ namespace search_adapter_ThePirateBay
         	if(query == null)
         		return null;
         		
-			string actualQuery = query;
+			// The query is one segment of the URL's path, so its own '/', '#', '?' and '%' are escaped.
+			string actualQuery = Uri.EscapeDataString(query);
 			int page = 0;
 			int start;
 			// Integer division truncates toward zero, so (0 - 1) / 30 is 0 and the first result
@@ -42,7 +44,7 @@ namespace search_adapter_ThePirateBay
 					using (StreamReader reader = new StreamReader(responseStream)) 
 					{
 						string html = reader.ReadToEnd();
-						return ParseHtml(html);
+						return ParseHtml(html).Take(maxResults).ToList();
                     }
                 }
             }
@@ -97,8 +99,10 @@ namespace search_adapter_ThePirateBay
         {
         	// Text that matches none of the three forms keeps the current time.
         	DateTime res = DateTime.Now;
-        	Regex localRegex1 = new Regex("(\\d*).*mins.*ago");
-        	Regex localRegex2 = new Regex("(.*day).*;(\\d*):(\\d*)");
+        	// The minutes and the day word must start their group, so markup before them, such as a
+        	// bold tag, is skipped.
+        	Regex localRegex1 = new Regex("(\\d+).*mins.*ago");
+        	Regex localRegex2 = new Regex("(\\w*day).*;(\\d*):(\\d*)");
         	Regex localRegex3 = new Regex("(\\d*)-(\\d*).*;((\\d*):(\\d*)|(\\d*))");
         	if( localRegex1.IsMatch(stringDate) )
 			{

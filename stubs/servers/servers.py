@@ -375,7 +375,7 @@ class Site(Handler):
         now = datetime.now()
         when = now - timedelta(minutes=minutes)
         if minutes < 60:
-            return "%d&nbsp;mins&nbsp;ago" % minutes
+            return "<b>%d&nbsp;mins&nbsp;ago</b>" % minutes
         if when.date() == now.date():
             return when.strftime("Today&nbsp;%H:%M")
         if when.date() == now.date() - timedelta(days=1):
