@@ -124,42 +124,45 @@ namespace torrent_adapter_uTorrent
         {
             JObject response = MakeRequest(RPC_URL_RESUME + RPC_URL_HASH + torrent.GetUniqueID());
             logger.Info("ResumeTorrent request result: " + response);
-            return true;
+            return response != null;
         }
 
         public bool ResumeAllTorrents()
         {
-            JObject response = MakeRequest(RPC_URL_RESUME + GetAllHashes());
+            string hashes = GetAllHashes();
+            JObject response = hashes == null ? null : MakeRequest(RPC_URL_RESUME + hashes);
             logger.Info("ResumeAllTorrents request result: " + response);
-            return true;
+            return response != null;
         }
 
         public bool StopTorrent(Torrent torrent)
         {
             JObject response = MakeRequest(RPC_URL_STOP + RPC_URL_HASH + torrent.GetUniqueID());
             logger.Info("StopTorrent request result: " + response);
-            return true;
+            return response != null;
         }
 
         public bool StopAllTorrents()
         {
-            JObject response = MakeRequest(RPC_URL_STOP + GetAllHashes());
+            string hashes = GetAllHashes();
+            JObject response = hashes == null ? null : MakeRequest(RPC_URL_STOP + hashes);
             logger.Info("StopAllTorrents request result: " + response);
-            return true;
+            return response != null;
         }
 
         public bool PauseTorrent(Torrent torrent)
         {
             JObject response = MakeRequest(RPC_URL_PAUSE + RPC_URL_HASH + torrent.GetUniqueID());
             logger.Info("PauseTorrent request result: " + response);
-            return true;
+            return response != null;
         }
 
         public bool PauseAllTorrents()
         {
-            JObject response = MakeRequest(RPC_URL_PAUSE + GetAllHashes());
+            string hashes = GetAllHashes();
+            JObject response = hashes == null ? null : MakeRequest(RPC_URL_PAUSE + hashes);
             logger.Info("PauseAllTorrents request result: " + response);
-            return true;
+            return response != null;
         }
 
         public bool StartTorrent(Torrent torrent, bool forceStart)
@@ -174,14 +177,15 @@ namespace torrent_adapter_uTorrent
                 response = MakeRequest(RPC_URL_START + RPC_URL_HASH + torrent.GetUniqueID());
             }
             logger.Info("StartTorrent request result: " + response);
-            return true;
+            return response != null;
         }
 
         public bool StartAllTorrents()
         {
-            JObject response = MakeRequest(RPC_URL_START + GetAllHashes());
+            string hashes = GetAllHashes();
+            JObject response = hashes == null ? null : MakeRequest(RPC_URL_START + hashes);
             logger.Info("StartAllTorrents request result: " + response);
-            return true;
+            return response != null;
         }
 
         public bool RemoveTorrent(Torrent torrent, bool removeData)
@@ -196,7 +200,7 @@ namespace torrent_adapter_uTorrent
                 response = MakeRequest(RPC_URL_REMOVE + RPC_URL_HASH + torrent.GetUniqueID());
             }
             logger.Info("RemoveTorrent request result: " + response);
-            return true;
+            return response != null;
         }
 
         public bool CanAddTorrentByFile()
@@ -218,30 +222,29 @@ namespace torrent_adapter_uTorrent
         {
             JObject response = UploadTorrentFile(file);
             logger.Info("AddTorrentByFile request result: " + response);
-            return true;
+            return response != null;
         }
 
         public bool AddTorrentByURL(string url)
         {
-            // The URL or magnet is appended unencoded after s=, so any '&' inside it would split
-            // the query.
-            JObject response = MakeRequest(RPC_URL_ADD_BY_URL + url);
+            // The URL or magnet is escaped after s=, so an '&' inside it stays part of it.
+            JObject response = MakeRequest(RPC_URL_ADD_BY_URL + Uri.EscapeDataString(url));
             logger.Info("AddTorrentByURL request result: " + response);
-            return true;
+            return response != null;
         }
 
         public bool AddTorrentByMagnetURL(string magnet)
         {
-            JObject response = MakeRequest(RPC_URL_ADD_BY_URL + magnet);
+            JObject response = MakeRequest(RPC_URL_ADD_BY_URL + Uri.EscapeDataString(magnet));
             logger.Info("AddTorrentByMagnetURL request result: " + response);
-            return true;
+            return response != null;
         }
 
         public bool SetTorrentLabel(Torrent torrent, string newLabel)
         {
-            JObject response = MakeRequest(RPC_URL_SETLABEL1 + RPC_URL_HASH + torrent.GetUniqueID() + RPC_URL_SETLABEL2 + newLabel);
+            JObject response = MakeRequest(RPC_URL_SETLABEL1 + RPC_URL_HASH + torrent.GetUniqueID() + RPC_URL_SETLABEL2 + Uri.EscapeDataString(newLabel));
             logger.Info("SetTorrentLabel request result: " + response);
-            return true;
+            return response != null;
         }
 
         /// <summary>
@@ -252,7 +255,7 @@ namespace torrent_adapter_uTorrent
         {
             JObject response = MakeRequest(RPC_URL_SETRATE1 + uploadRate + RPC_URL_SETRATE2 + downloadRate);
             logger.Info("SetTransferRates request result: " + response);
-            return true;
+            return response != null;
         }
 
         /// <summary>
@@ -269,7 +272,7 @@ namespace torrent_adapter_uTorrent
 
             JObject response = MakeRequest(RPC_URL_SETPRIO1 + RPC_URL_HASH + torrent.GetUniqueID() + urlToAppend);
             logger.Info("SetTorrentFilePriorities request result: " + response);
-            return true;
+            return response != null;
         }
 
         /// <summary>
@@ -313,31 +316,34 @@ namespace torrent_adapter_uTorrent
             webRequest.ContentLength = (new FileInfo(file).Length) + formitembytes.Length + (boundarybytes.Length * 2) + 2;
 
             //Write out the form data to the request
-            Stream requestStream = webRequest.GetRequestStream();
-            requestStream.Write(boundarybytes, 0, boundarybytes.Length);
-            requestStream.Write(formitembytes, 0, formitembytes.Length); 
-
-            // This is a file upload
-            FileStream inStream = new FileStream(file, FileMode.Open, FileAccess.Read);
-            byte[] bytes = new byte[4096];
-            int bytesWritten = 0;
-            try
+            using (Stream requestStream = webRequest.GetRequestStream())
             {
-                while ((bytesWritten = inStream.Read(bytes, 0, bytes.Length)) != 0)
+                requestStream.Write(boundarybytes, 0, boundarybytes.Length);
+                requestStream.Write(formitembytes, 0, formitembytes.Length); 
+
+                // This is a file upload
+                using (FileStream inStream = new FileStream(file, FileMode.Open, FileAccess.Read))
                 {
-                    requestStream.Write(bytes, 0, bytesWritten);
-                    requestStream.Flush();
+                    byte[] bytes = new byte[4096];
+                    int bytesWritten = 0;
+                    try
+                    {
+                        while ((bytesWritten = inStream.Read(bytes, 0, bytes.Length)) != 0)
+                        {
+                            requestStream.Write(bytes, 0, bytesWritten);
+                            requestStream.Flush();
+                        }
+                    }
+                    catch(Exception ex)
+                    {
+                        logger.ErrorException("Error uploading file", ex);
+                    }
                 }
-            }
-            catch(Exception ex)
-            {
-                logger.ErrorException("Error uploading file", ex);
-            }
 
-            //Close
-            boundarybytes = System.Text.Encoding.ASCII.GetBytes("\r\n--" + boundary + "--\r\n");
-            requestStream.Write(boundarybytes, 0, boundarybytes.Length);
-            inStream.Close();
+                //Close
+                boundarybytes = System.Text.Encoding.ASCII.GetBytes("\r\n--" + boundary + "--\r\n");
+                requestStream.Write(boundarybytes, 0, boundarybytes.Length);
+            }
 
             //Open request
             WebResponse webResponse = webRequest.GetResponse();
@@ -356,11 +362,13 @@ namespace torrent_adapter_uTorrent
         /// <summary>
         /// Builds one &amp;hash= pair per listed torrent, so the *All* actions hit every torrent in
         /// a single request. It costs an extra list request, and an empty list yields an empty
-        /// string.
+        /// string; with no list from the client it gives null, and the action is not sent.
         /// </summary>
         private string GetAllHashes()
         {
             JObject response = MakeRequest(RPC_URL_LIST);
+            if (response == null)
+                return null;
             List<Torrent> torrents = ParseJsonRetrieveTorrents(response);
             string resultString = "";
 

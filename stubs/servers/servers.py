@@ -292,8 +292,7 @@ class UTorrent(Handler):
                 for t in torrents:
                     c.torrents.pop(t.hash, None)
         elif action == "add-url":
-            # The adapter appends the URL unencoded after s=, so it is the rest of the query.
-            c.add(from_url(urllib.parse.unquote(raw.split("&s=", 1)[1]))).status = STARTED | QUEUED
+            c.add(from_url(dict(pairs)["s"])).status = STARTED | QUEUED
         elif action == "add-file":
             body = self.body()
             c.add(from_metainfo(multipart_file(self.headers["Content-Type"], body))).status = STARTED | QUEUED
